@@ -8,7 +8,7 @@ using static Eco.Welbeto.Errors;
 
 namespace Eco.Welbeto.ChatTags
 {
-    internal class Errors
+    internal class Errors : Eco.Welbeto.Errors
     {
 
         #region Bad config
@@ -83,7 +83,7 @@ namespace Eco.Welbeto.ChatTags
             Error(user, cmd, null, null, err);
         }
 
-        public static void ErrorColorInvalid(User user, string cmd, string color, bool colorColors)
+        public static void ErrorColorInvalid(User user, string cmd, string color, bool colorColors = true)
         {
             // The colour is trimmed only for display; validation happens before this call.
             string messageInvalid = Textual.LocalizeFormat("Selected color: {0} is invalid.", color.Trim());

@@ -35,14 +35,14 @@ namespace Eco.Welbeto.ChatTags
                             {
                                 StringBuilder tag = new StringBuilder();
                                 tag.Append($"<b><size={item.SizeInTooltip}>");
-                                tag.Append("<color=" + Format.ReturnValidColor(item.Color) + ">");
+                                tag.Append("<color=" + Format.ReturnHtmlColor(item.Color) + ">");
                                 tag.Append(item.TagName);
                                 tag.Append("</color>" + "</size></b>");
                                 if (item.Underline)
                                 {
                                     // Prepending after the inner markup is built makes underline
                                     // wrap size and colour; italic, added next, ends up outermost.
-                                    tag.Insert(0, "<color=" + Format.ReturnValidColor(item.UnderlineColor) + ">" + "<u>");
+                                    tag.Insert(0, "<color=" + Format.ReturnHtmlColor(item.UnderlineColor) + ">" + "<u>");
                                     tag.Append("</u>");
                                     tag.Append("</color>");
                                 }

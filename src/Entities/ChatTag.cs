@@ -54,11 +54,21 @@ namespace Eco.Welbeto.ChatTags.Entities {
         public bool Visible { get; set; } = true;
 
         /// <summary>
-        /// Defines the tag type. 'Simple' is a Simple Tag, anything can be used here. 'EMGroup' is a tag generated from EM Groups (shouldn't be used for manual tag production).
+        /// Defines the tag type. 'Manual' is a manual tag, anything can be used here. 'EMGroup' is a tag generated from EM Groups (shouldn't be used for manual tag production).
         /// </summary>
         public Config.TagType Type { get; set; }
 
         public int Priority { get; set; } = 1;
+
+        /// <summary>
+        /// Indicates whether the tag shows in the player's tooltip.
+        /// </summary>
+        public bool ShowInTooltip { get; set; } = true;
+
+        /// <summary>
+        /// Defines the size of the tag in the tooltip.
+        /// </summary>
+        public int SizeInTooltip { get; set; } = 22;
 
         /// <summary>
         /// List of members this tag is assigned to.

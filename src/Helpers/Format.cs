@@ -135,8 +135,8 @@ namespace Eco.Welbeto.ChatTags.Helpers {
             }
             resultList.Add($"<color={tagColor}>{tagName}</color>");
             if (tag.Underline) {
-                resultList.Add($"<color={tag.Color}>");
                 resultList.Add("</u>");
+                resultList.Add("</color>");
             }
             if (tag.Italic) {
                 resultList.Add("</i>");
@@ -226,7 +226,7 @@ namespace Eco.Welbeto.ChatTags.Helpers {
 
             if (tag != null) {
                 try {
-                    if (type == Config.TagType.Simple) {
+                    if (type == Config.TagType.Manual) {
 
                         //sort by name
                         if (tag.Members != null && tag.Members.Count > 0) {
