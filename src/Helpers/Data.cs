@@ -69,7 +69,7 @@ namespace Eco.Welbeto.ChatTags.Helpers
                 return Format.ChatTagEnsureProperAdmin(availableTags, targetUser, tags);                                    
             }
 
-            return availableTags;
+            return Format.ChatTagEnsureProperAdmin(availableTags, targetUser, tags);
         }
         #endregion
 
