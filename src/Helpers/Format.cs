@@ -325,7 +325,7 @@ namespace Eco.Welbeto.ChatTags.Helpers {
         public static string FormatNewLineEveryNSpaces(int everyOtherWord, char separator, string targetText) {
             StringBuilder targetTextBuilder = new StringBuilder(targetText);
             int counter = 0;
-            for (int i = 0, max = targetTextBuilder.Length; i < max; i++) {
+            for (int i = 0; i < targetTextBuilder.Length; i++) {
                 if (targetTextBuilder[i] == separator) {
                     counter++;
                 }
