@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Text.Json;
 using System.Reflection;
 using Eco.EM.Framework.Groups;
 using Eco.Gameplay.Players;
@@ -45,6 +47,19 @@ namespace ChatTags.Tests
         protected static string ConfigPath => Path.Combine("Configs", "ChatTags.json");
 
         protected static string ConfigText => File.ReadAllText(ConfigPath);
+
+        protected static string GroupsPath => Path.Combine("Configs", "EM-Groups.json");
+
+        /// <summary>A groups file: each group with the given members.</summary>
+        protected static void WriteGroups(params (string name, User[] users)[] groups) =>
+            Write(GroupsPath, JsonSerializer.Serialize(new GroupsData
+            {
+                Groups = groups.Select(g => new Group
+                {
+                    GroupName = g.name,
+                    GroupUsers = g.users.Select(u => new SimpleGroupUser { Name = u.Name, SteamID = u.SteamId, SlgID = u.SlgId }).ToList()
+                }).ToList()
+            }));
 
         /// <summary>What standard output has received since the last call.</summary>
         protected string Output()
