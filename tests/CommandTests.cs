@@ -92,6 +92,13 @@ namespace ChatTags.Tests
             Assert.Contains("Your tag now: <size=24><color=#fde698>(</color><color=#FF0000>Vip</color><color=#fde698>)</color></size>", Output());
             Assert.Contains("\"Brackets\": \"()\"", ConfigText);
             Assert.Equal(22, Vip.Size);
+
+            // One character stands on both sides, in the reply and in chat, and is kept.
+            Commands.TagsTagBrackets(alice, "Vip", "|");
+            Assert.Contains("Your tag now: <size=24><color=#fde698>|</color><color=#FF0000>Vip</color><color=#fde698>|</color></size>", Output());
+            Vip.Members.Add(new Member { Name = "Bob", SteamId = bob.SteamId, SlgId = bob.SlgId });
+            Assert.Equal("<size=22><color=#fde698>|</color><color=#ff0000>Vip</color><color=#fde698>|</color></size>", Format.ReturnFormatedTags(bob));
+            Assert.Equal("|", Vip.Brackets);
         }
 
         [Fact]

@@ -61,11 +61,12 @@ namespace Eco.Welbeto.ChatTags.Helpers {
                     var bracket2 = ']';
 
                     if (chatTag.Visible) {
-                        // Brackets must be exactly two characters; any other value, including
-                        // null, falls back to "[]".
-                        if (chatTag.Brackets != null && chatTag.Brackets.Length == 2) {
+                        // Brackets must be one or two characters, as the commands accept; one
+                        // character stands on both sides. Any other value, including null, falls
+                        // back to "[]".
+                        if (chatTag.Brackets != null && chatTag.Brackets.Length is 1 or 2) {
                             bracket1 = chatTag.Brackets[0];
-                            bracket2 = chatTag.Brackets[1];
+                            bracket2 = chatTag.Brackets[^1];
                         }
                         else {
                             string shortMessage = Textual.LocalizeFormat("Brackets string {0} for tag {1} is incorrect. Using the default.", chatTag.Brackets, chatTag.TagName);
@@ -396,16 +397,16 @@ namespace Eco.Welbeto.ChatTags.Helpers {
         }
 
         /// <summary>
-        /// Uses the stored colour strings as they are, without ReturnHtmlColor, and reads Brackets
-        /// by index, so Brackets must hold at least two characters. A null tag gives an empty
-        /// string.
+        /// Uses the stored colour strings as they are, without ReturnHtmlColor, and takes the first
+        /// and last characters of Brackets, so a one-character bracket stands on both sides. A null
+        /// tag gives an empty string.
         /// </summary>
         public static string FormatSingleTag(ChatTag tag) {
             if (tag == null) {
                 return string.Empty;
             }
 
-            return AddTagFormatters(tag.BracketColor, tag.Brackets[0], tag.TagName, tag.Color, tag.Brackets[1], tag.UnderlineColor, tag);
+            return AddTagFormatters(tag.BracketColor, tag.Brackets[0], tag.TagName, tag.Color, tag.Brackets[^1], tag.UnderlineColor, tag);
         }
         /// <summary>
         /// Same as FormatSingleTag, with size replacing tag.Size.
@@ -414,7 +415,7 @@ namespace Eco.Welbeto.ChatTags.Helpers {
             if (tag == null) {
                 return string.Empty;
             }
-            return AddTagFormatters(tag.BracketColor, tag.Brackets[0], tag.TagName, tag.Color, tag.Brackets[1], tag.UnderlineColor, tag, true, size);
+            return AddTagFormatters(tag.BracketColor, tag.Brackets[0], tag.TagName, tag.Color, tag.Brackets[^1], tag.UnderlineColor, tag, true, size);
         }
 
         /// <summary>
