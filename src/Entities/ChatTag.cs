@@ -19,7 +19,7 @@ namespace Eco.Welbeto.ChatTags.Entities {
         public string Color { get; set; } = "#FFFF00";
 
         /// <summary>
-        /// Defines the brackets. Two character string, example '[]', '<>' or '()'; one character stands on both sides
+        /// Defines the brackets. Two character string, example '[]', '<>' or '()', or one character that stands on both sides
         /// </summary>
         public string Brackets { get; set; } = "[]";
 
