@@ -61,10 +61,10 @@ namespace Eco.Welbeto.ChatTags
             return true;
         }
 
-        public string Info1 { get; set; } = $"WelbetoToolbox Light: ChatTags settings.";
-        public string Info2 { get; set; } = $"You can edit color, priority and visibility options manually.";
-        public string Info3 { get; set; } = $"Membership and Ids should only be ever changed by in-game commands, to avoid load errors or misstypes.";
-        public string Info4 { get; set; } = $"Membership of EMGroup type of tags, is not exposed here, they are read from the EM group itself.";
+        public string Info1 { get; set; } = "WelbetoToolbox Light: ChatTags settings.";
+        public string Info2 { get; set; } = "You can edit color, priority and visibility options manually.";
+        public string Info3 { get; set; } = "Membership and Ids should only be ever changed by in-game commands, to avoid load errors or misstypes.";
+        public string Info4 { get; set; } = "Membership of EMGroup type of tags, is not exposed here, they are read from the EM group itself.";
 
         /// <summary>
         /// A set, so a tag already present is not added twice when its equality holds.

@@ -53,7 +53,7 @@ namespace Eco.Welbeto.ChatTags
         {
             // The caller is expected to stop loading the file after this, since only a restart
             // rereads it.
-            ErrorConsole($"{Textual.LocalizeFormat("{0} contains errors. Please check the log above, correct errors and restart the server.", file)}");
+            ErrorConsole(Textual.LocalizeFormat("{0} contains errors. Please check the log above, correct errors and restart the server.", file));
         }
         #endregion
 

@@ -199,7 +199,7 @@ namespace Eco.Welbeto.ChatTags.Helpers {
                     retString = string.Empty; 
                     break;
                 default: 
-                    retString = $"{text.First().ToString().ToUpper() + text[1..]}"; 
+                    retString = text.First().ToString().ToUpper() + text[1..]; 
                     break;
 
             }
@@ -348,7 +348,7 @@ namespace Eco.Welbeto.ChatTags.Helpers {
             }
 
             if (list != null && list.Count > 0 && type == DisplayRemovedAdded.Added) {
-                var consMesage = $"{Textual.LocalizeStr("Added following new Chat Tags: ")}";
+                var consMesage = Textual.LocalizeStr("Added following new Chat Tags: ");
                 var splitListNames = list.Select(e => e.TagName);
                 Textual.WriteLine($"{consMesage}{string.Join(", ", splitListNames)}");
             }
@@ -393,7 +393,7 @@ namespace Eco.Welbeto.ChatTags.Helpers {
             htmlColorInfoMessage = Textual.LocalizeFormat("Visit {0} for examples.", "<color=#90EE90>https://htmlcolorcodes.com/</color>");
             namedColorsMessage = Textual.LocalizeFormat("There are also {0}named colors{1} available:{2}{3}{4}", "<color=green>", "</color>", "<br>", "<br>", colorsFormated);
 
-            return $"<br>{"<br>"}{fullColorMessage}<br>{"<br>"}{htmlColorInfoMessage}<br>{"<br>"}{namedColorsMessage}";
+            return $"<br><br>{fullColorMessage}<br><br>{htmlColorInfoMessage}<br><br>{namedColorsMessage}";
         }
 
         /// <summary>
