@@ -15,7 +15,7 @@ namespace Eco.Welbeto.ChatTags
         {
             // Runs in the background so the delay does not block the caller; the task is not
             // awaited.
-            var task = Task.Run(() =>
+            Task.Run(() =>
             {
                 Logic.UpdateSaveTags(true);
             });

@@ -31,7 +31,7 @@ namespace Eco.Welbeto.ChatTags
                     {
                         foreach(var item in tags)
                         {
-                            if(item.ShowInTooltip == true)
+                            if(item.ShowInTooltip)
                             {
                                 StringBuilder tag = new StringBuilder();
                                 tag.Append($"<b><size={item.SizeInTooltip}>");

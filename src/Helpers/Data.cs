@@ -43,11 +43,8 @@ namespace Eco.Welbeto.ChatTags.Helpers
             tags = GetAllTags();
 
             HashSet<ChatTag> availableTags = new HashSet<ChatTag>();
-            HashSet<ChatTag> manualTags    = new HashSet<ChatTag>();
-            HashSet<ChatTag> emTags        = new HashSet<ChatTag>();
- 
-            manualTags = GetUserManualTags(targetUser);
-            emTags     = GetUserEMTags(targetUser);
+            HashSet<ChatTag> manualTags    = GetUserManualTags(targetUser);
+            HashSet<ChatTag> emTags        = GetUserEMTags(targetUser);
             
             if (manualTags != null && manualTags.Count > 0)
             {

@@ -105,8 +105,7 @@ namespace Eco.Welbeto.ChatTags.Helpers {
                 }
             }
             if (list != null && list.Count > 0) {
-                string[] res = list.ToArray();
-                return string.Join(string.Empty, res);
+                return string.Join(string.Empty, list);
             }
             return string.Empty;
         }
@@ -157,7 +156,7 @@ namespace Eco.Welbeto.ChatTags.Helpers {
             var isHtmlColor = IsValidHtmlColor(formatedColor);
             var isHex = Regex.IsMatch(formatedColor, @"^#(?:[0-9a-fA-F]{3}){1,2}$");
 
-            if (isHtmlColor == true) {
+            if (isHtmlColor) {
                 if (htmlColors.TryGetValue(formatedColor, out string outColor)) {
                     return outColor;
                 }
