@@ -72,7 +72,7 @@ namespace Eco.Welbeto.ChatTags.Helpers
 
         #region Secondary queries
 
-        public static bool IsMemberManualChatTag(Eco.Gameplay.Players.User targetUser, Eco.Welbeto.ChatTags.Entities.ChatTag tag)
+        public static bool IsMemberManualChatTag(User targetUser, ChatTag tag)
         {
             HashSet<ChatTag> manual = GetUserManualTags(targetUser);
 
@@ -112,7 +112,7 @@ namespace Eco.Welbeto.ChatTags.Helpers
         public static ChatTag GetChatTag(string tagName)
         {            
             tags = GetAllTags();
-            return tags.FirstOrDefault(f => f.TagName.Equals(tagName, System.StringComparison.OrdinalIgnoreCase));
+            return tags.FirstOrDefault(f => f.TagName.Equals(tagName, StringComparison.OrdinalIgnoreCase));
         }
 
         public static HashSet<ChatTag> GetAllTags()

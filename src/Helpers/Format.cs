@@ -236,7 +236,7 @@ namespace Eco.Welbeto.ChatTags.Helpers {
 
                             // Links go into a set, so members that resolve to the same link appear
                             // once.
-                            userLinksString = tag.Members.Select(m => Eco.Gameplay.Players.UserManager.FindUserById(m.SteamId, m.SlgId).UILink().ToString()).ToHashSet();
+                            userLinksString = tag.Members.Select(m => UserManager.FindUserById(m.SteamId, m.SlgId).UILink().ToString()).ToHashSet();
 
                             if (userLinksString != null) {
                                 if (userLinksString.Count > 0) {
