@@ -318,18 +318,18 @@ namespace Eco.Welbeto.ChatTags.Helpers {
         }
 
         /// <summary>
-        /// After every everyOtherWord-th separator, the character right after it is replaced with
+        /// After every n-th separator, the character right after it is replaced with
         /// "&lt;br&gt;". This relies on the ", " join, where that character is the space. With 2
         /// and "a, b, c" the result is "a, b,&lt;br&gt;c".
         /// </summary>
-        public static string FormatNewLineEveryNSpaces(int everyOtherWord, char separator, string targetText) {
+        public static string FormatNewLineEveryNSpaces(int n, char separator, string targetText) {
             StringBuilder targetTextBuilder = new StringBuilder(targetText);
             int counter = 0;
             for (int i = 0; i < targetTextBuilder.Length; i++) {
                 if (targetTextBuilder[i] == separator) {
                     counter++;
                 }
-                if (counter == everyOtherWord) {
+                if (counter == n) {
                     targetTextBuilder.Remove(i + 1, 1);
                     targetTextBuilder.Insert(i + 1, "<br>");
                     counter = 0;
