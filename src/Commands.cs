@@ -101,8 +101,8 @@ namespace Eco.Welbeto.ChatTags
             var tag = Data.GetChatTag(tagNameSanitized);
             // The bracket color and underline color are resolved separately. Either one being
             // invalid stops the command before anything changes.
-            var fontColor = Format.ReturnHtmlColor(bracketsColor);
-            var uColor = Format.ReturnHtmlColor(underlineColor);
+            var bracketsHtmlColor = Format.ReturnHtmlColor(bracketsColor);
+            var underlineHtmlColor = Format.ReturnHtmlColor(underlineColor);
 
             if (tag == null)
             {
@@ -110,13 +110,13 @@ namespace Eco.Welbeto.ChatTags
                 return;
             }
 
-            if (fontColor == null)
+            if (bracketsHtmlColor == null)
             {
                 Errors.ErrorColorInvalid(user, featureName, bracketsColor);
                 return;
             }
 
-            if (uColor == null)
+            if (underlineHtmlColor == null)
             {
                 Errors.ErrorColorInvalid(user, featureName, underlineColor);
                 return;
@@ -135,8 +135,8 @@ namespace Eco.Welbeto.ChatTags
             lock (ChatTagsDirector.configSaveLocker)
             {
                 tag.Brackets = bracketsType;
-                tag.BracketColor = fontColor;
-                tag.UnderlineColor = uColor;
+                tag.BracketColor = bracketsHtmlColor;
+                tag.UnderlineColor = underlineHtmlColor;
                 tag.Underline = underline;
                 tag.Italic = italic;
                 tag.Size = size;
@@ -154,7 +154,7 @@ namespace Eco.Welbeto.ChatTags
             var featureName = "tag-brackets";
             var tagNameSanitized = Format.SanitizeTagName(tagName);
             var tag = Data.GetChatTag(tagNameSanitized);
-            var fontColor = Format.ReturnHtmlColor(bracketsColor);
+            var bracketsHtmlColor = Format.ReturnHtmlColor(bracketsColor);
             // The confirmation preview uses this fixed size, so the reply stays readable whatever
             // size the tag itself has.
             const int standardSize = 24;
@@ -163,7 +163,7 @@ namespace Eco.Welbeto.ChatTags
                 return;
             }
             
-            if (fontColor == null) {
+            if (bracketsHtmlColor == null) {
                 Errors.ErrorColorInvalid(user, featureName, bracketsColor);
                 return;
             }
@@ -176,7 +176,7 @@ namespace Eco.Welbeto.ChatTags
 
             lock (ChatTagsDirector.configSaveLocker) {
                 tag.Brackets = bracketsType;
-                tag.BracketColor = fontColor;
+                tag.BracketColor = bracketsHtmlColor;
                 ChatTagsDirector.SaveConfig();
                 // Only the preview uses the override. The tag's stored Size is not changed here.
                 var tagFormatted = Format.FormatSingleTagOverrideSize(tag, standardSize);
@@ -202,8 +202,8 @@ namespace Eco.Welbeto.ChatTags
                 tag.Size = size;
                 ChatTagsDirector.SaveConfig();
                 var tagFormatted = Format.FormatSingleTag(tag);
-                var newTagFormatted = Textual.LocalizeFormat("Tag size changed.");
-                Chat.SendPlayerConf(user, newTagFormatted);
+                var textDone = Textual.LocalizeFormat("Tag size changed.");
+                Chat.SendPlayerConf(user, textDone);
             }
         }
 
@@ -214,14 +214,14 @@ namespace Eco.Welbeto.ChatTags
             // This command reports errors under the "tag-size" feature name.
             var featureName = "tag-size";
             var tagNameSanitized = Format.SanitizeTagName(tagName);
-            var fontColor = Format.ReturnHtmlColor(underlineColor);
+            var underlineHtmlColor = Format.ReturnHtmlColor(underlineColor);
             var tag = Data.GetChatTag(tagNameSanitized);
             if (tag == null) {
                 Errors.ErrorChatTagNotExists(user, featureName, tagNameSanitized);
                 return;
             }
 
-            if (fontColor == null) {
+            if (underlineHtmlColor == null) {
                 Errors.ErrorColorInvalid(user, featureName, underlineColor);
                 return;
             }
@@ -229,11 +229,11 @@ namespace Eco.Welbeto.ChatTags
             lock (ChatTagsDirector.configSaveLocker) {
                 tag.Italic = italic;
                 tag.Underline = underline;
-                tag.UnderlineColor = fontColor;
+                tag.UnderlineColor = underlineHtmlColor;
                 ChatTagsDirector.SaveConfig();
                 var tagFormatted = Format.FormatSingleTag(tag);
-                var newTagFormatted = Textual.LocalizeFormat("Tag size changed.");
-                Chat.SendPlayerConf(user, newTagFormatted);
+                var textDone = Textual.LocalizeFormat("Tag size changed.");
+                Chat.SendPlayerConf(user, textDone);
             }
         }
 
@@ -285,11 +285,11 @@ namespace Eco.Welbeto.ChatTags
             var featureName = "tag-rename";
             var tagNameSanitized = Format.SanitizeTagName(tagName);
             var tagNameSanitizedNew = Format.SanitizeTagName(newName);
-            var currentTags = Data.GetChatTag(tagNameSanitized);
+            var currentTag = Data.GetChatTag(tagNameSanitized);
             // The new-name lookup ignores case across all tags, so "Vip" counts as taken when
             // "VIP" exists.
             var nameExists = Data.GetAllTags().Any(x => x.TagName.Equals(tagNameSanitizedNew, StringComparison.OrdinalIgnoreCase));
-            if (currentTags == null)
+            if (currentTag == null)
             {
                 Errors.ErrorChatTagNotExists(user, featureName, tagNameSanitized);
                 return;
@@ -297,15 +297,15 @@ namespace Eco.Welbeto.ChatTags
             
             // EMGroup tags are refused before the protected-name check, so their error message
             // takes precedence.
-            if (currentTags.Type == Config.TagType.EMGroup)
+            if (currentTag.Type == Config.TagType.EMGroup)
             {
-                Errors.ErrorEMGroupTag(user, featureName, currentTags.TagName);
+                Errors.ErrorEMGroupTag(user, featureName, currentTag.TagName);
                 return;
             }
 
             // The restriction is checked on the stored name of the existing tag, not on the name
             // the moderator typed.
-            if (Data.NameRestricted(currentTags.TagName)) {
+            if (Data.NameRestricted(currentTag.TagName)) {
                 Errors.ErrorProtectedTag(user, featureName);
                 return;
             }
@@ -327,7 +327,7 @@ namespace Eco.Welbeto.ChatTags
             {
                 // The new name is stored in title case, while the confirmation echoes the
                 // sanitized input as typed.
-                currentTags.TagName = tagNameSanitizedNew.ToTitleCase();
+                currentTag.TagName = tagNameSanitizedNew.ToTitleCase();
                 ChatTagsDirector.SaveConfig();
                 var text = Textual.LocalizeFormat("Tag name {0} has been changed to new name: {1}", "<color=yellow>" + tagNameSanitized + "</color>", "<color=yellow>" + tagNameSanitizedNew + "</color>");
                 Chat.SendPlayerConf(user, text);
@@ -340,11 +340,11 @@ namespace Eco.Welbeto.ChatTags
             var featureName = "tag-ForceName";
             var tagNameSanitized = Format.SanitizeTagName(tagName);
             var tagNameSanitizedNew = Format.SanitizeTagName(newName);
-            var currentTags = Data.GetChatTag(tagNameSanitized);
+            var currentTag = Data.GetChatTag(tagNameSanitized);
             // A change is allowed only when the old and new names match ignoring case, so this
             // command can alter letter case but never spelling.
             var canBeRenamed = tagNameSanitized.Equals(tagNameSanitizedNew, StringComparison.OrdinalIgnoreCase);
-            if (currentTags == null)
+            if (currentTag == null)
             {
                 Errors.ErrorChatTagNotExists(user, featureName, tagNameSanitized);
                 return;
@@ -359,7 +359,7 @@ namespace Eco.Welbeto.ChatTags
             {
                 // This command stores the name exactly as given, without title-casing, which is
                 // the only way to keep custom capitalisation.
-                currentTags.TagName = tagNameSanitizedNew;
+                currentTag.TagName = tagNameSanitizedNew;
                 ChatTagsDirector.SaveConfig();
                 var text = Textual.LocalizeFormat("Tag name {0} has been changed to new name: {1}", "<color=yellow>" + tagNameSanitized + "</color>", "<color=yellow>" + tagNameSanitizedNew + "</color>");
                 Chat.SendPlayerConf(user, text);
@@ -563,8 +563,8 @@ namespace Eco.Welbeto.ChatTags
             var featureName = "tag-reload";
             // The files are parsed first as a check. A null result means they have errors, and the
             // current config is kept unchanged.
-            var test = ChatTagsDirector.LoadConfig();
-            if (test == null) {
+            var loadedConfig = ChatTagsDirector.LoadConfig();
+            if (loadedConfig == null) {
                 var text = Textual.LocalizeStr("Your configuration file contains errors, reload aborted.");
                 Errors.Error(user, featureName, null, null, text);
                 return;
@@ -602,8 +602,8 @@ namespace Eco.Welbeto.ChatTags
                     tag.Priority = priority;
                     ChatTagsDirector.SaveConfig();
                     var tagFormatted = Format.FormatSingleTag(tag);
-                    var textBroadcast = Textual.LocalizeFormat("{0} tag configuration changed.", tagFormatted);
-                    Chat.SendPlayerConf(user, textBroadcast);
+                    var text = Textual.LocalizeFormat("{0} tag configuration changed.", tagFormatted);
+                    Chat.SendPlayerConf(user, text);
                 }
             }
             else if (tag == null) {
@@ -622,13 +622,13 @@ namespace Eco.Welbeto.ChatTags
             const int standardSize = 26;
             if (tag != null)
             {
-                var field1 = Textual.LocalizeStr("Tag name");
-                var field2 = Textual.LocalizeStr("Tag color");
-                var field3 = Textual.LocalizeStr("Tag looks");
-                var field4 = Textual.LocalizeStr("Visible");
-                var field5 = Textual.LocalizeStr("Priority");
-                var field6 = Textual.LocalizeStr("Type");
-                var field7 = Textual.LocalizeStr("<u>Members</u>");
+                var labelName = Textual.LocalizeStr("Tag name");
+                var labelColor = Textual.LocalizeStr("Tag color");
+                var labelLooks = Textual.LocalizeStr("Tag looks");
+                var labelVisible = Textual.LocalizeStr("Visible");
+                var labelPriority = Textual.LocalizeStr("Priority");
+                var labelType = Textual.LocalizeStr("Type");
+                var labelMembers = Textual.LocalizeStr("<u>Members</u>");
                 var tagColor = tag.Color;
                 var tagFormatted = Format.FormatSingleTag(tag);
                 var numOfMembersPerLine = 5;                               // How many members will be displayed in a single row.
@@ -640,16 +640,16 @@ namespace Eco.Welbeto.ChatTags
                 var textTag = new System.Text.StringBuilder();
                 // Each row pairs a white label with a yellow value. The numeric arguments are
                 // passed through to Display.TextDisplayColumn as given.
-                textTag.AppendLine(Display.TextDisplayColumn("<size=26><color=white>" + field1 + ": </color>", 1, "<color=yellow>" + tag.TagName + "</color></size>", 1, ""));
-                textTag.AppendLine(Display.TextDisplayColumn("<size=26><color=white>" + field2 + ": </color>", 2, "<color=" + tagColor + ">" + tagColor + "</color>", 1, ""));
+                textTag.AppendLine(Display.TextDisplayColumn("<size=26><color=white>" + labelName + ": </color>", 1, "<color=yellow>" + tag.TagName + "</color></size>", 1, ""));
+                textTag.AppendLine(Display.TextDisplayColumn("<size=26><color=white>" + labelColor + ": </color>", 2, "<color=" + tagColor + ">" + tagColor + "</color>", 1, ""));
                 textTag.AppendLine("");
-                textTag.AppendLine(Display.TextDisplayColumn("<size=26><color=white>" + field3 + ": </color>", 2, "</color>" + tagFormatted, 1, ""));
-                textTag.AppendLine(Display.TextDisplayColumn("<size=26><color=white>" + field4 + ": </color>", 2, "<color=yellow>" + tag.Visible + "</color></size>", 1, ""));
+                textTag.AppendLine(Display.TextDisplayColumn("<size=26><color=white>" + labelLooks + ": </color>", 2, "</color>" + tagFormatted, 1, ""));
+                textTag.AppendLine(Display.TextDisplayColumn("<size=26><color=white>" + labelVisible + ": </color>", 2, "<color=yellow>" + tag.Visible + "</color></size>", 1, ""));
                 textTag.AppendLine("");
-                textTag.AppendLine(Display.TextDisplayColumn("<size=26><color=white>" + field5 + ": </color>", 2, "<color=yellow>" + tag.Priority + "</color></size>", 1, ""));
-                textTag.AppendLine(Display.TextDisplayColumn("<size=26><color=white>" + field6 + ": </color>", 2, "<color=yellow>" + tag.Type + "</color></size>", 1, ""));
+                textTag.AppendLine(Display.TextDisplayColumn("<size=26><color=white>" + labelPriority + ": </color>", 2, "<color=yellow>" + tag.Priority + "</color></size>", 1, ""));
+                textTag.AppendLine(Display.TextDisplayColumn("<size=26><color=white>" + labelType + ": </color>", 2, "<color=yellow>" + tag.Type + "</color></size>", 1, ""));
                 textTag.AppendLine("");
-                textTag.AppendLine("<size=26><color=white>" + field7 + ": </color>" + "</size>");
+                textTag.AppendLine("<size=26><color=white>" + labelMembers + ": </color>" + "</size>");
                 textTag.AppendLine(membersFormatted);    
                                 
                 // The info panel needs a live player. Offline callers get no panel and no error.
