@@ -40,7 +40,7 @@ namespace Eco.Welbeto.ChatTags.Helpers {
         }
 
         /// <summary>
-        /// Only EMGroup tags can be obsolete; Simple tags are never returned, whatever their name.
+        /// Only EMGroup tags can be obsolete; Manual tags are never returned, whatever their name.
         /// </summary>
         public static List<ChatTag> GetObsoleteTags() {
             groupNames = GetGroupNames();
