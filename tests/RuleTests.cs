@@ -7,7 +7,7 @@ using Xunit;
 
 namespace ChatTags.Tests
 {
-    /// <summary>The rules, branches and error paths that the jobs rest on.</summary>
+    /// <summary>Colours, refused commands, member ids, users without ids and line breaks.</summary>
     public class RuleTests : ModTest
     {
         [Fact]
